@@ -895,6 +895,12 @@ namespace PortablePersonality.Service
 
 		private void tabControl_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
+			// Valid credentials not yet added are offered for adding when the Accounts tab is left.
+			if(tabControl.TabPages[m_iSelectedTabIndex] == m_tabAccounts)
+			{
+				CheckUnfinishedAccount();
+			}
+
 			// Entering the Accounts tab always resets both entry boxes to their placeholders and
 			// drops any partly typed credentials.
 			if(tabControl.TabPages[tabControl.SelectedIndex] == m_tabAccounts)

@@ -102,9 +102,7 @@ namespace PortablePersonality.Service
             this.m_picBox.Name = "pictureBoxServiceIcon" + m_count++;
             this.m_picBox.SizeMode = PictureBoxSizeMode.StretchImage;
             this.m_picBox.Visible = true;
-            Assembly assem = System.Reflection.Assembly.GetExecutingAssembly();
-            Stream stream = assem.GetManifestResourceStream("PortablePersonality.Resources.YouTubeIcon.png");
-            Bitmap bitmap = new Bitmap(stream);
+            Bitmap bitmap = new Bitmap(icon);
             this.m_picBox.Image = bitmap;
 
             this.m_label = new Label();

@@ -135,8 +135,8 @@ namespace PortablePersonality.Service
                 this.m_dictServiceProvider.Add(3 + m_count++, provService);
             }
 
-            // The details always show the service under key 1, not necessarily the one just added.
-            this.UpdateServiceInfo(1);
+            // The details show the service in the centre, as after a rotation.
+            this.UpdateServiceInfo(m_actualPos + 1);
         }
 
         /// <summary>

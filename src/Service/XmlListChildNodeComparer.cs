@@ -117,10 +117,10 @@ namespace PortablePersonality.Service
                         // sort.
                         throw new ArgumentException("Cannot parse sort key to number");
                     }
-                    // Both numeric families return the same order: the right value is compared to
-                    // the left, so larger numbers sort first whether the mode says ascending or
+                    // Both numeric families return the same order: the left value is compared to
+                    // the right, so smaller numbers sort first whether the mode says ascending or
                     // descending.
-                    return double2.CompareTo(double1);
+                    return double1.CompareTo(double2);
                 case PpMergeMode.AlphabeticalAscending:
                 case PpMergeMode.AlphabeticalDescending:
                     //if we need to compare alphabetical entries we return a string insesitive case compare
@@ -142,9 +142,8 @@ namespace PortablePersonality.Service
                     {
                         throw new ArgumentException("Cannot parse sort key to Boolean");
                     }
-                    // Same reversed order as the numbers: true sorts before false in every boolean
-                    // mode.
-                    return boolean2.CompareTo(boolean1);
+                    // Same order as the numbers: false sorts before true in every boolean mode.
+                    return boolean1.CompareTo(boolean2);
                 default:
                     // Any merge mode not listed above cannot be used for sorting.
                     throw new ArgumentException("Merge mode incompatible with sort key");
