@@ -16,8 +16,8 @@ namespace PortablePersonality.Service
         protected static int m_count = 0;
         protected static int m_actualPos = 0;
         /// <summary>
-        /// Maps carousel position to service: keys 0 to 2 for the first three added, then 3, 4, ...
-        /// for later ones.
+        /// Maps carousel position to service: keys 0 to 2 for the slots filled while the carousel is
+        /// unrotated, then 3, 4, ... for services stored for rotation.
         /// </summary>
         protected Dictionary<int, ProvidedService> m_dictServiceProvider;
         protected ServiceIcon m_defaultIcon;
@@ -82,15 +82,13 @@ namespace PortablePersonality.Service
         /// <param name="provService"></param>
         public void AddServiceProvider(ProvidedService provService)
         {
-            // The first three services fill visible slots in the order centre, right, left; later
-            // ones are only stored for rotation.
-            if (m_currentIconActive < 3)
+            // While the carousel is unrotated, the first three services fill visible slots in the
+            // order centre, right, left; the others are only stored for rotation.
+            if (m_currentIconActive < 3 && m_actualPos == 0)
             {
                 if (this.m_arrVisibleServiceIcons[1].MODE == MODE.DEFAULT)
                 {
-                    // The slot now holds the service's own icon object, so its controls are reset
-                    // to the slot geometry and font.
-                    this.m_arrVisibleServiceIcons[1] = provService.Icon;
+                    // The slot keeps its own icon object and takes the service's image and text.
                     m_currentIconActive++;
                     this.m_arrVisibleServiceIcons[1].MODE = MODE.ACTIVE;
                     //Change dimensions back since based on snapshot
@@ -101,12 +99,12 @@ namespace PortablePersonality.Service
                     this.m_arrVisibleServiceIcons[1].LabelControl.Font = new System.Drawing.Font("Tahoma", 8.5F, System.Drawing.FontStyle.Bold);
                     this.m_arrVisibleServiceIcons[1].LabelControl.Location = new System.Drawing.Point(83, 92);
                     this.m_arrVisibleServiceIcons[1].LabelControl.Size = new System.Drawing.Size(74, 15);
-                    // Dictionary.Add throws if the key already exists.
                     this.m_dictServiceProvider.Add(1, provService);
                 }
                 else if (this.m_arrVisibleServiceIcons[2].MODE == MODE.DEFAULT)
                 {
-                    this.m_arrVisibleServiceIcons[2] = provService.Icon;
+                    this.m_arrVisibleServiceIcons[2].PictureBoxControl.Image = provService.Icon.PictureBoxControl.Image;
+                    this.m_arrVisibleServiceIcons[2].LabelControl.Text = provService.Icon.LabelControl.Text;
                     m_currentIconActive++;
                     this.m_arrVisibleServiceIcons[2].MODE = MODE.ACTIVE;
                     this.m_arrVisibleServiceIcons[2].PictureBoxControl.Location = new System.Drawing.Point(178, 52);
@@ -118,7 +116,8 @@ namespace PortablePersonality.Service
                 }
                 else if (this.m_arrVisibleServiceIcons[0].MODE == MODE.DEFAULT)
                 {
-                    this.m_arrVisibleServiceIcons[0] = provService.Icon;
+                    this.m_arrVisibleServiceIcons[0].PictureBoxControl.Image = provService.Icon.PictureBoxControl.Image;
+                    this.m_arrVisibleServiceIcons[0].LabelControl.Text = provService.Icon.LabelControl.Text;
                     m_currentIconActive++;
                     this.m_arrVisibleServiceIcons[0].MODE = MODE.ACTIVE;
                     this.m_arrVisibleServiceIcons[0].PictureBoxControl.Location = new System.Drawing.Point(41, 52);
@@ -131,7 +130,7 @@ namespace PortablePersonality.Service
             }
             else
             {
-                // Example: the fourth added service gets key 3, the fifth key 4.
+                // Example: the first service stored this way gets key 3, the next key 4.
                 this.m_dictServiceProvider.Add(3 + m_count++, provService);
             }
 

@@ -82,27 +82,37 @@ namespace PortablePersonality.Tests
             TextBox name = m_service.Window.textBoxServiceName;
             long logLength = new FileInfo(Config.LogFile).Length;
             ServiceIconRotator rotator = m_service.Field<ServiceIconRotator>("m_serviceRotator");
+            Func<string[]> labels = () => m_service.Ui(() => rotator.IconArr.Select(icon => icon.LabelControl.Text).ToArray());
+            Action<string> rotate = arrow => m_service.Click(m_service.Field<PictureBox>(arrow));
             using (TestDevice device = new TestDevice(m_service.Port))
             {
                 device.Send(PpCommand.INVALID);
                 SendService(device, "alpha");
                 SendService(device, "beta");
-                SendService(device, "gamma");
-                m_service.WaitFor(() => LogLines("---> " + PpCommand.SendService) == 3, "the services");
+                m_service.WaitFor(() => LogLines("---> " + PpCommand.SendService) == 2, "the services");
                 Assert.Contains("Invalid Command Type", LogFileSince(logLength));
-
-                Assert.Equal(new[] { "gamma.png", "alpha.png", "beta.png" }, m_service.Ui(() => rotator.IconArr.Select(icon => icon.LabelControl.Text).ToArray()));
+                Assert.Equal(new[] { "N/A", "alpha.png", "beta.png" }, labels());
                 Assert.Equal(new Size(3, 2), m_service.Ui(() => rotator.IconArr[1].PictureBoxControl.Image.Size));
                 Assert.Equal(new[] { "alpha", "alpha description", "alpha provider", "http://alpha.test/" }, m_service.Ui(() => new[] {
                     name.Text, m_service.Window.textBoxServiceDescription.Text, m_service.Window.textBoxServiceProvider.Text, m_service.Window.textBoxServiceLink.Text }));
 
-                m_service.Click(m_service.Field<PictureBox>("pictureBoxLeftArrow"));
+                rotate("pictureBoxLeftArrow");
                 Assert.Equal("beta", m_service.Ui(() => name.Text));
+                SendService(device, "gamma");
+                m_service.WaitFor(() => LogLines("---> " + PpCommand.SendService) == 3, "the service after a rotation");
+                Assert.Equal("beta", m_service.Ui(() => name.Text));
+                rotate("pictureBoxRightArrow");
                 SendService(device, "delta");
-                m_service.WaitFor(() => LogLines("---> " + PpCommand.SendService) == 4, "the fourth service");
+                m_service.WaitFor(() => LogLines("---> " + PpCommand.SendService) == 4, "the left service");
+                Assert.Equal(new[] { "delta.png", "alpha.png", "beta.png" }, labels());
+
+                rotate("pictureBoxLeftArrow");
+                rotate("pictureBoxLeftArrow");
+                Assert.Equal(new[] { "beta.png", "gamma.png", "N/A" }, labels());
+                Assert.Equal("gamma", m_service.Ui(() => name.Text));
+                rotate("pictureBoxRightArrow");
+                Assert.Equal(new[] { "alpha.png", "beta.png", "gamma.png" }, labels());
                 Assert.Equal("beta", m_service.Ui(() => name.Text));
-                m_service.Click(m_service.Field<PictureBox>("pictureBoxRightArrow"));
-                Assert.Equal("alpha", m_service.Ui(() => name.Text));
             }
 
             m_service.Click(rotator.IconArr[1].PictureBoxControl);
