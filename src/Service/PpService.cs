@@ -636,8 +636,8 @@ namespace PortablePersonality.Service
 			AmbiNET.Instance.OnDeviceConnected      += new DeviceHandler(LogDeviceConnectedEventToGui);
 			AmbiNET.Instance.OnDeviceDisconnected   += new DeviceHandler(LogDeviceDisconnectedEventToGui);
 
-            // Disposal sets the same guard flag as the finalizer, so events arriving after the
-            // window closes are ignored.
+            // Disposal sets the same guard flag as the finalizer and stops the framework, so events
+            // arriving after the window closes are ignored.
             this.Disposed += new EventHandler(PpService_Disposed);
 
             // Start runs only after every handler is bound, so the first device events are not
@@ -766,8 +766,9 @@ namespace PortablePersonality.Service
 		public void LogMessageToGui(string msg)
 		{
 			// Appending to Text rebuilds the whole string, so each log line costs more as the log
-			// grows. Nothing here trims old lines.
+			// grows. Nothing here trims old lines. The caret goes to the end, the newest line.
 			this.textBoxLog.Text += msg + "\r\n";
+			textBoxLog.SelectionStart = textBoxLog.Text.Length;
 			textBoxLog.ScrollToCaret();
 		}
 
@@ -842,6 +843,7 @@ namespace PortablePersonality.Service
 		private void PpService_Disposed(object sender, EventArgs e)
 		{
 			m_bFinalizing = true;
+			Stop();
 		}
 
 		private void GUI_OnLoad()
@@ -982,7 +984,7 @@ namespace PortablePersonality.Service
 				tabControl.SelectedIndex = 1;
 				tabControl.Show();
 
-				webServiceBrowser.Navigate(new Uri(textBoxServiceLink.Text));
+				webServiceBrowser.Navigate(textBoxServiceLink.Text);
 			}
 		}
 
@@ -1069,15 +1071,14 @@ namespace PortablePersonality.Service
 			if(!PpConverter.IsValidUsernameFormat(temp.Text))
 			{
 				temp.ForeColor = Color.Red;
-				// The error text is set only when the marker first appears. A second failure while
-				// the marker is still visible keeps the first message, even if its cause has
-				// changed.
 				if(!m_linkLabelAccountName.Visible)
 				{
 					m_linkLabelAccountName.Visible = true;
-					m_errorMsgAccountName = "User name must consist of 8-16 alphanumeric characters";
-					m_errorCaptionAccountName = "Invalid User Name";
 				}
+				// The error text is set even while the marker is visible, as its cause may have
+				// changed.
+				m_errorMsgAccountName = "User name must consist of 8-16 alphanumeric characters";
+				m_errorCaptionAccountName = "Invalid User Name";
 			}
 			else
 			{

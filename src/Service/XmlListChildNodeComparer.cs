@@ -117,13 +117,16 @@ namespace PortablePersonality.Service
                         // sort.
                         throw new ArgumentException("Cannot parse sort key to number");
                     }
-                    // Both numeric families return the same order: the left value is compared to
-                    // the right, so smaller numbers sort first whether the mode says ascending or
-                    // descending.
+                    // Ascending modes compare the left value to the right, so smaller numbers sort
+                    // first; descending modes compare the right to the left.
+                    if (m_mergeMode == PpMergeMode.IntegerDescending || m_mergeMode == PpMergeMode.FloatingPointDescending)
+                        return double2.CompareTo(double1);
                     return double1.CompareTo(double2);
                 case PpMergeMode.AlphabeticalAscending:
                 case PpMergeMode.AlphabeticalDescending:
                     //if we need to compare alphabetical entries we return a string insesitive case compare
+                    if (m_mergeMode == PpMergeMode.AlphabeticalDescending)
+                        return String.Compare(secondParameter, firstParameter, true);
                     return String.Compare(firstParameter, secondParameter, true);
                 case PpMergeMode.BooleanAscending:
                 case PpMergeMode.BooleanDescending:
@@ -142,7 +145,9 @@ namespace PortablePersonality.Service
                     {
                         throw new ArgumentException("Cannot parse sort key to Boolean");
                     }
-                    // Same order as the numbers: false sorts before true in every boolean mode.
+                    // As with the numbers: false sorts before true, except in the descending mode.
+                    if (m_mergeMode == PpMergeMode.BooleanDescending)
+                        return boolean2.CompareTo(boolean1);
                     return boolean1.CompareTo(boolean2);
                 default:
                     // Any merge mode not listed above cannot be used for sorting.

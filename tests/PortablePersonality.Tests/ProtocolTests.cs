@@ -102,6 +102,9 @@ namespace PortablePersonality.Tests
             Assert.Equal(new[] { "2", "10", "33" }, Sorted(PpMergeMode.IntegerAscending, "10", "33", "2"));
             Assert.Equal(new[] { "Apple", "banana", "Cherry" }, Sorted(PpMergeMode.AlphabeticalAscending, "Cherry", "banana", "Apple"));
             Assert.Equal(new[] { "false", "true" }, Sorted(PpMergeMode.BooleanAscending, "true", "false"));
+            Assert.Equal(new[] { "33", "10", "2" }, Sorted(PpMergeMode.FloatingPointDescending, "10", "33", "2"));
+            Assert.Equal(new[] { "Cherry", "banana", "Apple" }, Sorted(PpMergeMode.AlphabeticalDescending, "banana", "Apple", "Cherry"));
+            Assert.Equal(new[] { "true", "false" }, Sorted(PpMergeMode.BooleanDescending, "false", "true"));
         }
 
         [Fact]
