@@ -93,9 +93,12 @@ namespace PortablePersonality.Service
 
 
 
-            //compare the found info element values according to the merge mode
-            String firstParameter = toSortString[0];
-            String secondParameter = toSortString[1];
+            //compare the found info element values according to the merge mode; the descending
+            //modes compare the right value to the left, so larger values sort first
+            bool descending = m_mergeMode == PpMergeMode.IntegerDescending || m_mergeMode == PpMergeMode.FloatingPointDescending
+                || m_mergeMode == PpMergeMode.AlphabeticalDescending || m_mergeMode == PpMergeMode.BooleanDescending;
+            String firstParameter = toSortString[descending ? 1 : 0];
+            String secondParameter = toSortString[descending ? 0 : 1];
             switch (m_mergeMode)
             {
                 case PpMergeMode.IntegerAscending:
@@ -117,16 +120,10 @@ namespace PortablePersonality.Service
                         // sort.
                         throw new ArgumentException("Cannot parse sort key to number");
                     }
-                    // Ascending modes compare the left value to the right, so smaller numbers sort
-                    // first; descending modes compare the right to the left.
-                    if (m_mergeMode == PpMergeMode.IntegerDescending || m_mergeMode == PpMergeMode.FloatingPointDescending)
-                        return double2.CompareTo(double1);
                     return double1.CompareTo(double2);
                 case PpMergeMode.AlphabeticalAscending:
                 case PpMergeMode.AlphabeticalDescending:
                     //if we need to compare alphabetical entries we return a string insesitive case compare
-                    if (m_mergeMode == PpMergeMode.AlphabeticalDescending)
-                        return String.Compare(secondParameter, firstParameter, true);
                     return String.Compare(firstParameter, secondParameter, true);
                 case PpMergeMode.BooleanAscending:
                 case PpMergeMode.BooleanDescending:
@@ -145,9 +142,6 @@ namespace PortablePersonality.Service
                     {
                         throw new ArgumentException("Cannot parse sort key to Boolean");
                     }
-                    // As with the numbers: false sorts before true, except in the descending mode.
-                    if (m_mergeMode == PpMergeMode.BooleanDescending)
-                        return boolean2.CompareTo(boolean1);
                     return boolean1.CompareTo(boolean2);
                 default:
                     // Any merge mode not listed above cannot be used for sorting.
