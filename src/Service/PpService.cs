@@ -664,8 +664,7 @@ namespace PortablePersonality.Service
 			}
 			catch(Exception e)
 			{
-				string s = e.Message;
-				Config.Instance.Log(s);
+				Config.Instance.Log(e.Message);
 			}
 		}
 
@@ -853,9 +852,6 @@ namespace PortablePersonality.Service
 			m_serviceRotator = new ServiceIconRotator(this);
 			m_serviceRotator.AddToControl(this.panelServices);
 
-			string assemblyName = this.GetType().Assembly.GetName().Name;
-			string[] resources = thisAppAssembly.GetManifestResourceNames();
-
 			System.IO.Stream stream = thisAppAssembly.GetManifestResourceStream("PortablePersonality.Resources.user16x256C.ico");
 
 			Icon icon = new Icon(stream);
@@ -917,9 +913,6 @@ namespace PortablePersonality.Service
 
 		private void InitializePictureBoxes()
 		{
-			string assemblyName = this.GetType().Assembly.GetName().Name;
-			string[] resources = thisAppAssembly.GetManifestResourceNames();
-
 			System.IO.Stream stream1 = thisAppAssembly.GetManifestResourceStream("PortablePersonality.Resources.ServiceBarBackGround.png");
 			Bitmap bitmap1 = new Bitmap(stream1);
 			pictureBoxServiceBarBackground.Image = bitmap1;

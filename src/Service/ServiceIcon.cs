@@ -40,8 +40,6 @@ namespace PortablePersonality.Service
         /// </summary>
         public ServiceIcon()
         {
-            string temp = this.GetType().Assembly.GetName().Name;
-
             this.m_iconLabel = "";
 
             this.m_picBox = new PictureBox();
@@ -67,8 +65,6 @@ namespace PortablePersonality.Service
 
         public ServiceIcon(String label)
         {
-            string temp = this.GetType().Assembly.GetName().Name;
-
             // This constructor stores the label, which also becomes the shown text.
             this.m_iconLabel = label;
 
